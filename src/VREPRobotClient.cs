@@ -159,6 +159,7 @@ public class VREPRobotClient
       System.Console.WriteLine("The agent is Dead!");
       System.Console.Write("Exiting...");
       CS.send("bye");
+      CS.disconnect();
 
 
 
