@@ -68,29 +68,30 @@ public class VREPRobotClient
             
       //Generating random perception of the world
       SensoryInformation si = World.NewSensoryInformation(vRepRobot);
+      double draw = random.NextDouble();
   
-       if(random.NextDouble() < 0.2){ 
+       if(draw < 0.2){ 
         si.Add(Sleft, vRepRobot.Parameters.MAX_ACTIVATION);
         si.Add(Sfront, vRepRobot.Parameters.MIN_ACTIVATION);
         si.Add(Sstop, vRepRobot.Parameters.MIN_ACTIVATION);
         si.Add(Sreverse, vRepRobot.Parameters.MIN_ACTIVATION);
         si.Add(Sright, vRepRobot.Parameters.MIN_ACTIVATION);
         CS.send("moveLeft");
-       }else if(random.NextDouble() < 0.4){
+       }else if(draw < 0.4){
         si.Add(Sleft, vRepRobot.Parameters.MIN_ACTIVATION);
         si.Add(Sfront, vRepRobot.Parameters.MAX_ACTIVATION);
         si.Add(Sstop, vRepRobot.Parameters.MIN_ACTIVATION);
         si.Add(Sreverse, vRepRobot.Parameters.MIN_ACTIVATION);
         si.Add(Sright, vRepRobot.Parameters.MIN_ACTIVATION);
         CS.send("moveFront");
-       }else if(random.NextDouble() < 0.6){
+       }else if(draw < 0.6){
         si.Add(Sleft, vRepRobot.Parameters.MIN_ACTIVATION);
         si.Add(Sfront, vRepRobot.Parameters.MIN_ACTIVATION);
         si.Add(Sstop, vRepRobot.Parameters.MIN_ACTIVATION);
         si.Add(Sreverse, vRepRobot.Parameters.MIN_ACTIVATION);
         si.Add(Sright, vRepRobot.Parameters.MAX_ACTIVATION);
         CS.send("moveRight");
-       }else if(random.NextDouble() < 0.8){
+       }else if(draw < 0.8){
         si.Add(Sleft, vRepRobot.Parameters.MIN_ACTIVATION);
         si.Add(Sfront, vRepRobot.Parameters.MIN_ACTIVATION);
         si.Add(Sstop, vRepRobot.Parameters.MIN_ACTIVATION);

@@ -40,6 +40,8 @@ public class VREPRobotClientTests
     Assert.Equal(101, commands.Length);
     Assert.DoesNotContain("bye", commands.Take(100));
     Assert.Equal("bye", commands[100]);
+    // each of the five perceptions is drawn about 20 times; below 8 is unlikely (about 0.1%)
+    Assert.All(new[] { "moveLeft", "moveFront", "moveRight", "moveReverse", "stop" }, c => Assert.True(commands.Count(x => x == c) >= 8, c));
     Assert.Matches(@"had learned the following rules:\r?\n(.*then (Left|Front|Stop|Reverse|Right) .*\r?\n){5}Killing the agent", output.ToString());
     Assert.EndsWith("Exiting...", output.ToString());
   }
